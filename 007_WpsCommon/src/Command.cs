@@ -13,7 +13,16 @@ namespace WpsCommon
         DELETE_RESOURCE = 0x13,
         GET_RECORDINGS = 0x20,
         GET_DEVINFO = 0x1D,
-        SET_LANGUAGE = 0x14
+        SET_LANGUAGE = 0x14,
+
+        // Names the callers use for the same codes.
+        Heartbeat = HEART_BEAT,
+        GetResourceList = GET_RESOURCE_LIST,
+        GetResourceData = GET_RESOURCE_DATA,
+        DeleteResource = DELETE_RESOURCE,
+        GetRecord = GET_RECORDINGS,
+        GetDeviceData = GET_DEVINFO,
+        Language = SET_LANGUAGE
     }
 
     /// <summary>
@@ -24,14 +33,22 @@ namespace WpsCommon
     {
         Excerpt = 0x0,
         Vocabulary = 0x1,
-        Record = 0x2
+        Record = 0x2,
+
+        Document = Excerpt,
+        Word = Vocabulary,
+        Recording = Record
     }
 
     public enum NotifyType : Byte
     {
         Update = 0x00,
         ScanExcerption = 0x01,
-        ButtonPress = 0x02
+        ButtonPress = 0x02,
+
+        Button = ButtonPress,
+        Excerpt = ScanExcerption,
+        FirmwareStatus = Update
     }
 
     public enum RepType : Byte
@@ -42,7 +59,10 @@ namespace WpsCommon
         INVALID_CODE_ERROR = 0x03,
         CHECKSUM_ERROR = 0x04,
         DATATYPE_ERROR = 0x05,
-        DATA_READ_ERROR = 0x06
+        DATA_READ_ERROR = 0x06,
+
+        OK = SUCCEED,
+        Finish = SUCCEED
     }
 
     public enum VerifyDataType : Byte

@@ -252,6 +252,27 @@ namespace WpsCommon
         }
 
         /// <summary>
+        /// Signs a request before it is sent: Verification is the HMAC-MD5 of the app id with the
+        /// packet's serial, uid and timestamp, and Checksum is FNV-1a over all header bytes taken
+        /// with Checksum 0. A peer recomputes both on a copy of the packet to check it.
+        /// </summary>
+        public static unsafe void ClientVerify(ref RequestPacket packet)
+        {
+            byte[] mac = MD5($"{APP_ID}:{packet.Serial}:{packet.Uid}:{packet.Timestamp}");
+            for (int i = 0; i < VERIFICATION_LENGTH; i++)
+                packet.Verification[i] = mac[i];
+
+            packet.Checksum = 0;
+            int size = sizeof(RequestPacket);
+            byte[] header = new byte[size];
+            fixed (RequestPacket* p = &packet)
+            {
+                System.Runtime.InteropServices.Marshal.Copy((IntPtr)p, header, 0, size);
+            }
+            packet.Checksum = FNV_1A(header, 0, size);
+        }
+
+        /// <summary>
         /// FNV-1a over data[start, start+length). The caller must keep the range inside the array;
         /// the uint multiply wraps on overflow, as the algorithm requires.
         /// </summary>
