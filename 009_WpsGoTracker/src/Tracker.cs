@@ -127,12 +127,14 @@ namespace WpsGoTracker
     /// 0. In Dictionary.
     /// 1. In Text Buffer.
     /// 2. In Translation Target.
+    /// 3. In Bookmark Preview.
     /// </summary>
     public enum SPEAK_AREA
     {
         Dictionary,
         Buffer,
-        TranslationTarget
+        TranslationTarget,
+        PREVIEW
     }
 
     public enum SEARCH_TARGET
@@ -658,6 +660,9 @@ namespace WpsGoTracker
         SocketException,
 
         // When other exception types.
-        OtherException
+        OtherException,
+
+        // No internet connection, so nothing was sent.
+        NO_INTERNET
     }
 }
