@@ -1273,6 +1273,6 @@ namespace PPTranslationCSharp
         }
 
         // 语言中英文映射表（和语言索引一一对应）  
-        private static string[] m_LangMappingStr = new string[30];
+        internal static string[] m_LangMappingStr = new string[30];
     }
 }

@@ -33,7 +33,7 @@ namespace PPTranslationCSharp
             mCopyrightString[PPDefine.PPTRANSLATION_UILANG_SPANISH]			    = "Búsqueda de Yahoo.";
         }
 
-        private static string[] mLanguageCodeMapping = new string[10];
+        internal static string[] mLanguageCodeMapping = new string[10];
 
         private string[] mCopyrightString = new string[20];
 
