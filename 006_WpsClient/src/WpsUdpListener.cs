@@ -119,7 +119,7 @@ namespace WpsClient
 
     public class UdpPackage
     {
-        public string Address;
+        public string Address { get; set; }
         public string SN;
 
         public override string ToString()

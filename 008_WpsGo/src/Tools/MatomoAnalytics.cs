@@ -131,7 +131,7 @@ namespace WpsGo.Tools
             if (!sendWorker.IsBusy)
             {
                 // Two elements mark an ad view for SendWorker_DoWork.
-                var arg = new object[] { WPS_OP.AD_VIEW, adLocation };
+                var arg = new object[] { WPS_OP.AD, adLocation };
                 sendWorker.RunWorkerAsync(argument: arg);
                 return true;
             }
@@ -190,9 +190,9 @@ namespace WpsGo.Tools
                     result = tracker.SendOperation((WPS_OP)op);
                     // A successful daily launch is always followed by a login, so a daily launch
                     // is never counted without one.
-                    if (result.ExcptionType == TrackerExcptionType.SUCCESSFUL && op == WPS_OP.DAILY_LAUCH)
+                    if (result.ExcptionType == TrackerExcptionType.Success && op == WPS_OP.Launch)
                     {
-                        result = tracker.SendOperation(WPS_OP.LOGIN); // 搭配 daily launch
+                        result = tracker.SendOperation(WPS_OP.LaunchDaily); // 搭配 daily launch
                     }
                 }
                 else if (customOps != null) // custom
@@ -202,7 +202,7 @@ namespace WpsGo.Tools
                     foreach (string op1 in customOps)
                     {
                         result = tracker.SendCustomOperation(op1);
-                        if (result.ExcptionType != TrackerExcptionType.SUCCESSFUL)
+                        if (result.ExcptionType != TrackerExcptionType.Success)
                         {
                             break;
                         }
@@ -213,13 +213,13 @@ namespace WpsGo.Tools
             {
                 if (arg[0] == null || arg[1] == null)
                 {
-                    result.ExcptionType = TrackerExcptionType.INVALID_INPUT;
+                    result.ExcptionType = TrackerExcptionType.ArgumentExcption;
                     // Returns without setting e.Result, so the completion handler sees no
                     // TrackerResult and logs nothing.
                     return;
                 }
 
-                if (arg[0] is WPS_OP && (WPS_OP)arg[0] == WPS_OP.AD_VIEW)
+                if (arg[0] is WPS_OP && (WPS_OP)arg[0] == WPS_OP.AD)
                     result = tracker.SendAdView((string)arg[1]);
             }
             else if (arg?.Length == 3) // SendErrorLog
@@ -228,7 +228,7 @@ namespace WpsGo.Tools
                     result = tracker.SendErrorLog((string)arg[0], (string)arg[1], (string)arg[2]);
                 else
                 {
-                    result.ExcptionType = TrackerExcptionType.INVALID_INPUT;
+                    result.ExcptionType = TrackerExcptionType.ArgumentExcption;
                     return;
                 }
             }
@@ -256,7 +256,7 @@ namespace WpsGo.Tools
             {
                 if (arg[0] == null || arg[1] == null || arg[2] == null)
                 {
-                    result.ExcptionType = TrackerExcptionType.INVALID_INPUT;
+                    result.ExcptionType = TrackerExcptionType.ArgumentExcption;
                     return;
                 }
 
@@ -269,7 +269,7 @@ namespace WpsGo.Tools
         {
             if (e.Result is TrackerResult result)
             {
-                if (completeLog == true && result.ExcptionType != TrackerExcptionType.SUCCESSFUL)
+                if (completeLog == true && result.ExcptionType != TrackerExcptionType.Success)
                     Logger.WriteLog("Matomo", LOG_LEVEL.INFO, "Matomo result is: " + result.ExcptionType.ToString());
             }
         }
@@ -281,7 +281,7 @@ namespace WpsGo.Tools
 
             // Launch and login do not go straight to the tracker. They pass through the once-a-day
             // logic in DaliyUse.
-            if (op == WPS_OP.DAILY_LAUCH || op == WPS_OP.LOGIN)
+            if (op == WPS_OP.Launch || op == WPS_OP.LaunchDaily)
                 DaliyUse();
             else
                 TryDoWork(op);
@@ -325,7 +325,7 @@ namespace WpsGo.Tools
                 return;
 
             // Example: "SPEAK/<area>/en".
-            string op = WPS_OP.SPEAK.ToString() + "/" + area.ToString() + "/" + sourceLang;
+            string op = WPS_OP.Speak.ToString() + "/" + area.ToString() + "/" + sourceLang;
             TryDoWork(new List<string>() { op });
         }
 
@@ -354,7 +354,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.CLIPBOARD_BTN_CLICKED.ToString() + "/To_Buffer";
+            string op = WPS_OP.SendButton.ToString() + "/To_Buffer";
             TryDoWork(new List<string>() { op });
         }
         public static void TrackButtonToApp()
@@ -362,7 +362,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.CLIPBOARD_BTN_CLICKED.ToString() + "/To_App";
+            string op = WPS_OP.SendButton.ToString() + "/To_App";
             TryDoWork(new List<string>() { op });
         }
 
@@ -388,7 +388,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.DOWNLOAD_EXCEPTION.ToString() + "/Excerpt";
+            string op = WPS_OP.DownloadFile.ToString() + "/Excerpt";
             TryDoWork(new List<string>() { op });
         }
 
@@ -397,7 +397,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.INSET_EXCERPT_INTO_APPLICATION.ToString() + "/Excerpt";
+            string op = WPS_OP.InsertFile.ToString() + "/Excerpt";
             TryDoWork(new List<string>() { op });
         }
 
@@ -406,7 +406,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.DOWNLOAD_EXCEPTION.ToString() + "/Record";
+            string op = WPS_OP.DownloadFile.ToString() + "/Record";
             TryDoWork(new List<string>() { op });
         }
 
@@ -415,7 +415,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.INSET_EXCERPT_INTO_APPLICATION.ToString() + "/Record";
+            string op = WPS_OP.InsertFile.ToString() + "/Record";
             TryDoWork(new List<string>() { op });
         }
 
@@ -424,7 +424,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            string op = WPS_OP.SEARCH.ToString() + "/" + target.ToString();
+            string op = WPS_OP.Search.ToString() + "/" + target.ToString();
             TryDoWork(new List<string>() { op });
         }
 
@@ -442,7 +442,7 @@ namespace WpsGo.Tools
                 DateTime lastTime = Properties.Settings.Default.LastLaunchTime;
                 if (lastTime == DateTime.MinValue)
                 {
-                    TryDoWork(WPS_OP.DAILY_LAUCH);
+                    TryDoWork(WPS_OP.Launch);
                 }
                 else
                 {
@@ -455,11 +455,11 @@ namespace WpsGo.Tools
                     // A stored time in the future gives a negative Days, and then nothing is sent.
                     if (diff.Days >= 1)
                     {
-                        TryDoWork(WPS_OP.DAILY_LAUCH);
+                        TryDoWork(WPS_OP.Launch);
                     }
                     else if (diff.Days == 0)
                     {
-                        TryDoWork(WPS_OP.LOGIN);
+                        TryDoWork(WPS_OP.LaunchDaily);
                     }
                 }
                 // The time is saved even when the send was dropped because the worker was busy, so
@@ -487,9 +487,9 @@ namespace WpsGo.Tools
             DateTime lastTime = Properties.Settings.Default.LastLaunchTime;
             if (lastTime == DateTime.MinValue)
             {
-                ops.Add(WPS_OP.DAILY_LAUCH.ToString() + callerName);
+                ops.Add(WPS_OP.Launch.ToString() + callerName);
                 // Always paired with the daily launch, as in SendWorker_DoWork.
-                ops.Add(WPS_OP.LOGIN.ToString() + callerName); // 搭配 daily launch
+                ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 daily launch
             }
             else
             {
@@ -498,11 +498,11 @@ namespace WpsGo.Tools
                 var diff = now - last;
                 if (diff.Days >= 1)
                 {
-                    ops.Add(WPS_OP.DAILY_LAUCH.ToString() + callerName);
-                    ops.Add(WPS_OP.LOGIN.ToString() + callerName); // 搭配 daily launch
+                    ops.Add(WPS_OP.Launch.ToString() + callerName);
+                    ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 daily launch
                 }
                 else if (diff.Days == 0)
-                    ops.Add(WPS_OP.LOGIN.ToString() + callerName);
+                    ops.Add(WPS_OP.LaunchDaily.ToString() + callerName);
             }
             // Unlike the overload without a caller, this one has no try/catch, so a settings
             // failure reaches the caller.

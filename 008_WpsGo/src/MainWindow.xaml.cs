@@ -1,0 +1,231 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using WpsCommon;
+using WpsGo.Properties;
+using WpsGo.Tools;
+using WpsGo.Translate;
+
+namespace WpsGo
+{
+    /// <summary>
+    /// The application's main window: the pen's connection, battery and scan language, and the
+    /// buffer that scanned text goes to unless it is typed into the active application. Closing
+    /// it ends the application.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// The bookmark window while it is open; dialogs take it as their owner then.
+        /// </summary>
+        public Window bookmarkWindow = null;
+
+        private readonly bool showConnect;
+        /// <summary>
+        /// Set when the splash connected the pen, which then still needs the scan language.
+        /// </summary>
+        private bool sendLangOnDeviceInfo = false;
+        private bool isRefreshingLangs = false;
+
+        /// <param name="showConnect">False when the splash has connected the pen already.</param>
+        public MainWindow(bool showConnect)
+        {
+            InitializeComponent();
+            this.showConnect = showConnect;
+            // The splash was the first window, so WPF took it as the main window.
+            Application.Current.MainWindow = this;
+
+            ClientManager.HeartBeat += ClientManager_HeartBeat;
+            ClientManager.DeviceInfoRespond += ClientManager_DeviceInfoRespond;
+            ClientManager.Disconnected += ClientManager_Disconnected;
+            ClientManager.TextScanned += ClientManager_TextScanned;
+            ClientManager.ButtonPressed += ClientManager_ButtonPressed;
+
+            RefreshScanLangs();
+        }
+
+        private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (showConnect)
+            {
+                ShowConnect(false);
+            }
+            else
+            {
+                sendLangOnDeviceInfo = true;
+                ClientManager.RequestDeviceInfo();
+            }
+        }
+
+        private void MainWindow_OnClosed(object sender, EventArgs e)
+        {
+            GlobalEvent.CloseApp();
+            ClientManager.Stop();
+            // App's only way out, since it shuts down explicitly.
+            GlobalEvent.FreeMutex();
+        }
+
+        /// <summary>
+        /// Finds the pen by its broadcast and connects it; true when connected.
+        /// </summary>
+        private bool ShowConnect(bool reconnect)
+        {
+            var connectWindow = new ConnectUdpWindow(reconnect) { Owner = this };
+            return connectWindow.ShowDialog() == true;
+        }
+
+        private void BtnConnect_OnClick(object sender, RoutedEventArgs e)
+        {
+            ShowConnect(false);
+        }
+
+        private void BtnConnectIp_OnClick(object sender, RoutedEventArgs e)
+        {
+            new ConnectWindow { Owner = this }.ShowDialog();
+        }
+
+        private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
+        {
+            MailToUtility.SendSupportMail(true);
+        }
+
+        /// <summary>
+        /// Fills the scan languages, the vertical ones only for firmware that scans vertically, and
+        /// selects the saved one.
+        /// </summary>
+        private void RefreshScanLangs()
+        {
+            Version firmware = ClientManager.GetLastFwVersion();
+            if (firmware != null && firmware >= SpecialVersions.VerticalVersion)
+                Languages.AddVertivalToOcr();
+            else
+                Languages.RemoveVerticalFromOcr();
+
+            isRefreshingLangs = true;
+            cbScanLang.ItemsSource = null;
+            cbScanLang.ItemsSource = Languages.OcrLangs;
+            string code = Settings.Default.LastScanLang;
+            bool vertical = Settings.Default.LastScanLangOrientation;
+            cbScanLang.SelectedItem = Languages.OcrLangs.FirstOrDefault(x => x.LanguageCode == code && (x.Orientation == Translate.Orientation.Vertical) == vertical)
+                ?? Languages.OcrLangs.FirstOrDefault(x => x.LanguageCode == code);
+            isRefreshingLangs = false;
+        }
+
+        private void CbScanLang_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (isRefreshingLangs || !(cbScanLang.SelectedItem is LangModel lang))
+                return;
+
+            Settings.Default.LastScanLang = lang.LanguageCode;
+            Settings.Default.LastScanLangOrientation = lang.Orientation == Translate.Orientation.Vertical;
+            Settings.Default.Save();
+            SendScanLang();
+        }
+
+        private static void SendScanLang()
+        {
+            var request = new SetLanguageRequest
+            {
+                LanguageId = Languages.LanguageCodeToOcrId(Settings.Default.LastScanLang, Settings.Default.LastScanLangOrientation)
+            };
+            WriteLog(LOG_LEVEL.INFO, "Scan language " + Settings.Default.LastScanLang + " id=" + request.LanguageId);
+            ClientManager.RequestSetLanguage(request);
+        }
+
+        // The pen's events arrive on the client's thread.
+
+        private void ClientManager_HeartBeat(object sender, HeartBeatArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => lbBattery.Content = e.Battery + "%"));
+        }
+
+        private void ClientManager_DeviceInfoRespond(object sender, DeviceInfoArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (e.Data != null)
+                    lbDevice.Content = e.Data.Model + " " + e.Data.FirmwareVersion + " (" + e.Data.SN + ")";
+                RefreshScanLangs();
+                if (sendLangOnDeviceInfo)
+                {
+                    sendLangOnDeviceInfo = false;
+                    SendScanLang();
+                }
+            }));
+        }
+
+        private void ClientManager_Disconnected(object sender, EventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                lbDevice.Content = "Not connected";
+                lbBattery.Content = null;
+                var answer = MessageBox.Show(this, Properties.Resources.MsgAskReconnect, Properties.Resources.TitleMessage, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                if (answer == MessageBoxResult.Yes && ShowConnect(true))
+                    GlobalEvent.ClientReconnected();
+            }));
+        }
+
+        private void ClientManager_TextScanned(object sender, ScanArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (cbToApp.IsChecked == true)
+                {
+                    SendToApp(e.Text);
+                    MatomoAnalytics.TrackScanToApp(e.Language);
+                }
+                else
+                {
+                    AppendToBuffer(e.Text);
+                    MatomoAnalytics.TrackScanToBuffer(e.Language);
+                }
+            }));
+        }
+
+        /// <summary>
+        /// The pen's button ends the line, where the scanned text goes.
+        /// </summary>
+        private void ClientManager_ButtonPressed(object sender, ButtonArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (cbToApp.IsChecked == true)
+                {
+                    System.Windows.Forms.SendKeys.SendWait("{ENTER}");
+                    MatomoAnalytics.TrackButtonToApp();
+                }
+                else
+                {
+                    AppendToBuffer(Environment.NewLine);
+                    MatomoAnalytics.TrackButtonToBuffer();
+                }
+            }));
+        }
+
+        private void AppendToBuffer(string text)
+        {
+            tbBuffer.AppendText(text);
+            tbBuffer.CaretIndex = tbBuffer.Text.Length;
+            tbBuffer.ScrollToEnd();
+        }
+
+        /// <summary>
+        /// Pastes the text into the application that has the focus.
+        /// </summary>
+        private static void SendToApp(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return;
+
+            Clipboard.SetText(text);
+            System.Windows.Forms.SendKeys.SendWait("^v");
+        }
+
+        private static void WriteLog(LOG_LEVEL level, string log)
+        {
+            Logger.WriteLog("Main", level, log);
+        }
+    }
+}
