@@ -62,7 +62,8 @@ namespace WpsCommon
         DATA_READ_ERROR = 0x06,
 
         OK = SUCCEED,
-        Finish = SUCCEED
+        Finish = SUCCEED,
+        Success = SUCCEED
     }
 
     public enum VerifyDataType : Byte

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,6 +28,11 @@ namespace WpsGo
         /// </summary>
         private bool sendLangOnDeviceInfo = false;
         private bool isRefreshingLangs = false;
+        /// <summary>
+        /// The window of another application that had the focus when the user left WpsGo last;
+        /// Insert pastes into it.
+        /// </summary>
+        private IntPtr lastForeground = IntPtr.Zero;
 
         /// <param name="showConnect">False when the splash has connected the pen already.</param>
         public MainWindow(bool showConnect)
@@ -67,6 +73,18 @@ namespace WpsGo
         }
 
         /// <summary>
+        /// Remembers the window the user went to, unless it is one of WpsGo's own (its dialogs and
+        /// message boxes).
+        /// </summary>
+        private void MainWindow_OnDeactivated(object sender, EventArgs e)
+        {
+            IntPtr foreground = NativeMethods.GetForegroundWindow();
+            NativeMethods.GetWindowThreadProcessId(foreground, out uint processId);
+            if (foreground != IntPtr.Zero && processId != Process.GetCurrentProcess().Id)
+                lastForeground = foreground;
+        }
+
+        /// <summary>
         /// Finds the pen by its broadcast and connects it; true when connected.
         /// </summary>
         private bool ShowConnect(bool reconnect)
@@ -83,6 +101,25 @@ namespace WpsGo
         private void BtnConnectIp_OnClick(object sender, RoutedEventArgs e)
         {
             new ConnectWindow { Owner = this }.ShowDialog();
+        }
+
+        private void BtnFiles_OnClick(object sender, RoutedEventArgs e)
+        {
+            new ListFileWindow(false) { Owner = this }.Show();
+        }
+
+        /// <summary>
+        /// The pen's excerpts or recordings that the user picks are shown, and on OK pasted into
+        /// the application that had the focus before WpsGo.
+        /// </summary>
+        private void BtnInsert_OnClick(object sender, RoutedEventArgs e)
+        {
+            var listWindow = new ListFileWindow(true) { Owner = this };
+            if (listWindow.ShowDialog() != true)
+                return;
+            var preview = new ListFilePreview(listWindow.InsertText) { Owner = this };
+            if (preview.ShowDialog() == true && NativeMethods.SetForegroundWindow(lastForeground))
+                SendToApp(listWindow.InsertText);
         }
 
         private void BtnSupport_OnClick(object sender, RoutedEventArgs e)

@@ -19,6 +19,9 @@ namespace WpsGo
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
 
+        [DllImport("user32.dll")]
+        public static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
+
         /// <summary>
         /// True while any network connection is up; the loopback one does not count.
         /// </summary>

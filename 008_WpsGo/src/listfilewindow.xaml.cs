@@ -15,6 +15,7 @@ using WpsGo.Properties;
 using WpsGo.Tools;
 using WpsClient;
 using WpsCommon;
+using ReplyResult = WpsCommon.RepType;
 
 namespace WpsGo
 {
@@ -83,8 +84,8 @@ namespace WpsGo
             SetProgressEnable(false);
             SetDownloadProgress(false);
             SetUiEnable(true);
-            // Each disconnect adds one subscription. A second disconnect before reconnecting would
-            // add a second handler and cause a double reload.
+            // Removed first, so that a second disconnect before reconnecting leaves one handler.
+            GlobalEvent.OnClientReconnected -= GlobalEvent_OnClientReconnected;
             GlobalEvent.OnClientReconnected += GlobalEvent_OnClientReconnected;
         }
 
@@ -380,6 +381,8 @@ namespace WpsGo
                 ClientManager.FileDataRespond -= ClientManager_FileDataRespond;
                 ClientManager.RecordRespond -= ClientManager_RecordRespond;
                 ClientManager.RecordProgressChanged -= ClientManager_RecordProgressChanged;
+                ClientManager.Disconnected -= ClientManager_Disconnected;
+                GlobalEvent.OnClientReconnected -= GlobalEvent_OnClientReconnected;
             }
         }
 
@@ -429,6 +432,9 @@ namespace WpsGo
                     selectedFolder = dialog.SelectedPath;
                 }
 
+                // Set before the request, so that the progress shows and a quick reply clears it.
+                SetUiEnable(false);
+                isDownloading = true;
                 if (!isRecord)
                     DownloadFiles(ResoueceType.Document, selectedExcerpts);
                 else if (isRecord && isInsertMode)
@@ -437,10 +443,6 @@ namespace WpsGo
                 {
                     DownloadFiles(ResoueceType.Recording, selectedRecords);
                 }
-                // The UI is disabled after the request was sent. Replies that restore it may
-                // already have run on another thread by then.
-                SetUiEnable(false);
-                isDownloading = true;
 
                 if (isInsertMode)
                 {
