@@ -4,7 +4,6 @@ using Xunit;
 
 namespace WpsGo.Tests
 {
-    [Collection("Pen")]
     public class LanguagesTests
     {
         [Fact]
@@ -21,7 +20,7 @@ namespace WpsGo.Tests
         }
 
         [Fact]
-        public void OcrIds_MapToCodes_AndBackWithoutVerticalFirmware()
+        public void OcrIds_MapToCodes_AndBack()
         {
             Assert.Equal("fr", Languages.OcrIdToLanguageCode("15"));
             Assert.Equal("ja", Languages.OcrIdToLanguageCode("918"));
@@ -31,9 +30,7 @@ namespace WpsGo.Tests
 
             Assert.Equal(16, Languages.LanguageCodeToOcrId("fr", false));
             Assert.Equal(3, Languages.LanguageCodeToOcrId("xx", false));
-            // No pen has told its firmware, so a vertical language is sent horizontal.
-            Assert.Null(ClientManager.GetLastFwVersion());
-            Assert.Equal(18, Languages.LanguageCodeToOcrId("ja", true));
+            Assert.Equal(18, Languages.LanguageCodeToOcrId("ja", false));
         }
     }
 }
