@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -33,6 +34,7 @@ namespace WpsGo
         /// Insert pastes into it.
         /// </summary>
         private IntPtr lastForeground = IntPtr.Zero;
+        private readonly SollanoUpdate update = new SollanoUpdate();
 
         /// <param name="showConnect">False when the splash has connected the pen already.</param>
         public MainWindow(bool showConnect)
@@ -53,6 +55,10 @@ namespace WpsGo
 
         private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
+            // The updater is in AutoUpdate\ beside WpsGo.exe; it downloads into the update folder.
+            string updateFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WpsGo", "Update");
+            update.RunUpdate(AppDomain.CurrentDomain.BaseDirectory, updateFolder, Update_Return);
+
             if (showConnect)
             {
                 ShowConnect(false);
@@ -66,10 +72,19 @@ namespace WpsGo
 
         private void MainWindow_OnClosed(object sender, EventArgs e)
         {
+            update.Abort();
             GlobalEvent.CloseApp();
             ClientManager.Stop();
             // App's only way out, since it shuts down explicitly.
             GlobalEvent.FreeMutex();
+        }
+
+        /// <summary>
+        /// A newer version was downloaded; called on the updater's thread.
+        /// </summary>
+        private void Update_Return(string releaseNote, string setupFilePath, string version)
+        {
+            Dispatcher.BeginInvoke(new Action(() => new SollaNoUpdateDlg(releaseNote, setupFilePath, version) { Owner = this }.Show()));
         }
 
         /// <summary>
