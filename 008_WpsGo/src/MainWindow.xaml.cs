@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,6 +29,12 @@ namespace WpsGo
         /// </summary>
         private bool sendLangOnDeviceInfo = false;
         private bool isRefreshingLangs = false;
+        /// <summary>
+        /// The window of another application that had the focus when the user left WpsGo last;
+        /// Insert pastes into it.
+        /// </summary>
+        private IntPtr lastForeground = IntPtr.Zero;
+        private readonly SollanoUpdate update = new SollanoUpdate();
 
         /// <param name="showConnect">False when the splash has connected the pen already.</param>
         public MainWindow(bool showConnect)
@@ -47,6 +55,10 @@ namespace WpsGo
 
         private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
+            // The updater is in AutoUpdate\ beside WpsGo.exe; it downloads into the update folder.
+            string updateFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WpsGo", "Update");
+            update.RunUpdate(AppDomain.CurrentDomain.BaseDirectory, updateFolder, Update_Return);
+
             if (showConnect)
             {
                 ShowConnect(false);
@@ -60,10 +72,31 @@ namespace WpsGo
 
         private void MainWindow_OnClosed(object sender, EventArgs e)
         {
+            update.Abort();
             GlobalEvent.CloseApp();
             ClientManager.Stop();
             // App's only way out, since it shuts down explicitly.
             GlobalEvent.FreeMutex();
+        }
+
+        /// <summary>
+        /// A newer version was downloaded; called on the updater's thread.
+        /// </summary>
+        private void Update_Return(string releaseNote, string setupFilePath, string version)
+        {
+            Dispatcher.BeginInvoke(new Action(() => new SollaNoUpdateDlg(releaseNote, setupFilePath, version) { Owner = this }.Show()));
+        }
+
+        /// <summary>
+        /// Remembers the window the user went to, unless it is one of WpsGo's own (its dialogs and
+        /// message boxes).
+        /// </summary>
+        private void MainWindow_OnDeactivated(object sender, EventArgs e)
+        {
+            IntPtr foreground = NativeMethods.GetForegroundWindow();
+            NativeMethods.GetWindowThreadProcessId(foreground, out uint processId);
+            if (foreground != IntPtr.Zero && processId != Process.GetCurrentProcess().Id)
+                lastForeground = foreground;
         }
 
         /// <summary>
@@ -83,6 +116,25 @@ namespace WpsGo
         private void BtnConnectIp_OnClick(object sender, RoutedEventArgs e)
         {
             new ConnectWindow { Owner = this }.ShowDialog();
+        }
+
+        private void BtnFiles_OnClick(object sender, RoutedEventArgs e)
+        {
+            new ListFileWindow(false) { Owner = this }.Show();
+        }
+
+        /// <summary>
+        /// The pen's excerpts or recordings that the user picks are shown, and on OK pasted into
+        /// the application that had the focus before WpsGo.
+        /// </summary>
+        private void BtnInsert_OnClick(object sender, RoutedEventArgs e)
+        {
+            var listWindow = new ListFileWindow(true) { Owner = this };
+            if (listWindow.ShowDialog() != true)
+                return;
+            var preview = new ListFilePreview(listWindow.InsertText) { Owner = this };
+            if (preview.ShowDialog() == true && NativeMethods.SetForegroundWindow(lastForeground))
+                SendToApp(listWindow.InsertText);
         }
 
         private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
