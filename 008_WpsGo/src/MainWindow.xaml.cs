@@ -35,6 +35,16 @@ namespace WpsGo
         /// </summary>
         private IntPtr lastForeground = IntPtr.Zero;
         private readonly SollanoUpdate update = new SollanoUpdate();
+        private DictionaryWindow dictionaryWindow = null;
+        /// <summary>
+        /// The language of the last scan, which the buffer's text is looked up in.
+        /// </summary>
+        private string scanLanguage = Settings.Default.LastScanLang;
+        /// <summary>
+        /// Set while the speech installer runs with the dictionary closed, to open it again after.
+        /// </summary>
+        private bool reopenDictionary = false;
+        private static readonly string RecoveryFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\WpsGo\\Recovery\\dict.txt";
 
         /// <param name="showConnect">False when the splash has connected the pen already.</param>
         public MainWindow(bool showConnect)
@@ -49,6 +59,8 @@ namespace WpsGo
             ClientManager.Disconnected += ClientManager_Disconnected;
             ClientManager.TextScanned += ClientManager_TextScanned;
             ClientManager.ButtonPressed += ClientManager_ButtonPressed;
+            TTS.TtsHideWindow += TTS_TtsHideWindow;
+            TTS.TtsShowWindow += TTS_TtsShowWindow;
 
             RefreshScanLangs();
         }
@@ -74,9 +86,26 @@ namespace WpsGo
         {
             update.Abort();
             GlobalEvent.CloseApp();
+            dictionaryWindow?.Close();
             ClientManager.Stop();
+            ReleaseEngines();
             // App's only way out, since it shuts down explicitly.
             GlobalEvent.FreeMutex();
+        }
+
+        private static void ReleaseEngines()
+        {
+            try
+            {
+                Baidu.UnInit();
+                GoogleDictionary.UnInit();
+                GoogleTranslate.UnInit();
+                TTS.UnInit();
+            }
+            catch (Exception ex)
+            {
+                WriteLog(LOG_LEVEL.ERROR, "Engine release error: " + ex);
+            }
         }
 
         /// <summary>
@@ -137,6 +166,80 @@ namespace WpsGo
                 SendToApp(listWindow.InsertText);
         }
 
+        /// <summary>
+        /// Looks the buffer's selected text up, or all of it when nothing is selected.
+        /// </summary>
+        private void BtnDictionary_OnClick(object sender, RoutedEventArgs e)
+        {
+            string text = string.IsNullOrWhiteSpace(tbBuffer.SelectedText) ? tbBuffer.Text : tbBuffer.SelectedText;
+            ShowDictionary(text.Trim(), scanLanguage);
+        }
+
+        /// <summary>
+        /// Opens the dictionary, after its tip unless the user turned that off, or hands the text
+        /// to the one that is open.
+        /// </summary>
+        private void ShowDictionary(string text, string languageCode)
+        {
+            if (dictionaryWindow == null)
+            {
+                if (!Settings.Default.HideDictionaryTip)
+                    new DictionayTutorial { Owner = this }.ShowDialog();
+                dictionaryWindow = new DictionaryWindow(text, languageCode, null);
+                // Only a dictionary on screen takes the engine's page links.
+                dictionaryWindow.IsVisibleChanged += (s, e) => GlobalEvent.SetDictionaryCallback((bool)e.NewValue);
+                dictionaryWindow.Closed += (s, e) => dictionaryWindow = null;
+                dictionaryWindow.Show();
+            }
+            else
+            {
+                dictionaryWindow.SetWord(text);
+                dictionaryWindow.SetSourceLanguage(languageCode);
+                dictionaryWindow.Activate();
+            }
+        }
+
+        /// <summary>
+        /// The speech installer runs: the dictionary keeps its text in the recovery file and closes,
+        /// and this window hides until the installer ends.
+        /// </summary>
+        private void TTS_TtsHideWindow(object sender, EventArgs e)
+        {
+            Dispatcher.Invoke(() =>
+            {
+                if (dictionaryWindow != null)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(RecoveryFile));
+                    File.WriteAllText(RecoveryFile, dictionaryWindow.tbText.Text);
+                    Settings.Default.RecoverDictFromTTS = true;
+                    Settings.Default.Save();
+                    reopenDictionary = true;
+                    dictionaryWindow.Close();
+                }
+                Hide();
+            });
+        }
+
+        /// <summary>
+        /// The speech installer ended (on its thread): the speech engine it released starts again,
+        /// the windows come back, and its message, if any, is shown.
+        /// </summary>
+        private void TTS_TtsShowWindow(object sender, TTS.TtsInstallArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                TTS.Init();
+                Show();
+                if (reopenDictionary)
+                {
+                    reopenDictionary = false;
+                    ShowDictionary(null, scanLanguage);
+                }
+                if (!string.IsNullOrEmpty(e.Error))
+                    MessageBox.Show(this, e.Error, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Warning);
+            }));
+        }
+
         private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
         {
             MailToUtility.SendSupportMail(true);
@@ -162,6 +265,7 @@ namespace WpsGo
             cbScanLang.SelectedItem = Languages.OcrLangs.FirstOrDefault(x => x.LanguageCode == code && (x.Orientation == Translate.Orientation.Vertical) == vertical)
                 ?? Languages.OcrLangs.FirstOrDefault(x => x.LanguageCode == code);
             isRefreshingLangs = false;
+            dictionaryWindow?.RefreshOCR();
         }
 
         private void CbScanLang_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -172,6 +276,7 @@ namespace WpsGo
             Settings.Default.LastScanLang = lang.LanguageCode;
             Settings.Default.LastScanLangOrientation = lang.Orientation == Translate.Orientation.Vertical;
             Settings.Default.Save();
+            scanLanguage = lang.LanguageCode;
             SendScanLang();
         }
 
@@ -223,6 +328,10 @@ namespace WpsGo
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                scanLanguage = e.Language;
+                // An open dictionary looks each scan up as well.
+                if (dictionaryWindow != null)
+                    ShowDictionary(e.Text?.Trim(), e.Language);
                 if (cbToApp.IsChecked == true)
                 {
                     SendToApp(e.Text);

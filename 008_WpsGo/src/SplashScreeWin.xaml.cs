@@ -30,6 +30,7 @@ namespace WpsGo
                 Languages.InitLanguages();
                 MatomoAnalytics.Init();
                 MatomoAnalytics.TrackLaunch();
+                InitEngines();
 
                 string address = Properties.Settings.Default.LastAddress;
                 if (!string.IsNullOrEmpty(address))
@@ -44,6 +45,26 @@ namespace WpsGo
 
             WriteLog(LOG_LEVEL.INFO, "Start-up done, connected=" + connected);
             DialogResult = connected;
+        }
+
+        /// <summary>
+        /// The speech, dictionary and translation engines, once for the whole run; MainWindow
+        /// releases them on exit. A native engine that is missing leaves only its lookups failing.
+        /// </summary>
+        private static void InitEngines()
+        {
+            bool verbose = Logger.GetLogLevel() >= LOG_LEVEL.DEBUG;
+            try
+            {
+                TTS.Init();
+                Baidu.Init(verbose);
+                GoogleDictionary.Init(verbose);
+                GoogleTranslate.Init(verbose);
+            }
+            catch (Exception ex)
+            {
+                WriteLog(LOG_LEVEL.ERROR, "Engine start error: " + ex);
+            }
         }
 
         private static void WriteLog(LOG_LEVEL level, string log)

@@ -284,9 +284,9 @@ namespace WpsGo.Translate
 		{
 			switch (uILang)
 			{
-				case 1: return "zh-TW";
+				case 1: return "en";
 				case 2: return "zh-CN";
-				case 3: return "en";
+				case 3: return "zh-TW";
 				case 4: return "ja";
 				default: return "en";
 			}

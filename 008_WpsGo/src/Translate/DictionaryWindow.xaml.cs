@@ -157,6 +157,7 @@ namespace WpsGo.Translate
                 webView2Win.browserTraslated.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
                 webView2Win.browserTraslated.CoreWebView2.Settings.AreDevToolsEnabled = false;
                 webView2Win.browserTraslated.CoreWebView2.NavigationCompleted += CoreWebView2_NavigationCompleted;
+                webView2Win.browserTraslated.CoreWebView2.AddHostObjectToScript("WebViewCallback", new WebViewCallback(WebViewCallback_OnMessage));
                 Baidu.UrlCallback += Baidu_UrlCallback;
                 Baidu.ErrorCallback += Baidu_ErrorCallback;
                 browserReady = true;
@@ -329,7 +330,7 @@ namespace WpsGo.Translate
                     Logger.WriteLog("Dictionary", LOG_LEVEL.Warning, string.Format("Google dict error: {0}, source={1}, target={2}", result, sourceLangCode, targetLangCode));
                 }
                 
-                MatomoAnalytics.TrackDict(WPS_OP.WPS_DICT, WPS_DICT_TYPE.WPS_DICT_GOOGLE, sourceLangCode, targetLangCode);
+                MatomoAnalytics.TrackDict(WPS_OP.Dictionary, WPS_DICT_TYPE.Google, sourceLangCode, targetLangCode);
             }
             else if (cbEngine.SelectedIndex == 1)
             {
@@ -369,7 +370,7 @@ namespace WpsGo.Translate
                     Logger.WriteLog("Dictionary", LOG_LEVEL.Warning, string.Format("Baidu dict error: {0}, source={1}, target={2}", result, sourceLangCode, targetLangCode));
                 }
                 
-                MatomoAnalytics.TrackDict(WPS_OP.WPS_DICT, WPS_DICT_TYPE.WPS_DICT_BAIDU, sourceLangCode, targetLangCode);
+                MatomoAnalytics.TrackDict(WPS_OP.Dictionary, WPS_DICT_TYPE.Baidu, sourceLangCode, targetLangCode);
             }
         }
 
@@ -793,7 +794,15 @@ var waittimer = setInterval(function() {
             }
         }
 
-        private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
+        /// <summary>
+        /// The page script's first result text (empty when the page found nothing).
+        /// </summary>
+        private void WebViewCallback_OnMessage(string text, string engine, int count)
+        {
+            Logger.WriteLog("Dictionary", LOG_LEVEL.Verbose, $"{engine} page result after {count} ticks: {text}");
+        }
+
+                private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
         {
             var errorText = "Error: " + e.URL;
             Console.WriteLine(errorText);
@@ -972,7 +981,7 @@ var waittimer = setInterval(function() {
             // Tracking is recorded only when speaking actually started.
             if (id)
             {
-                MatomoAnalytics.TrackTTS(SPEAK_AREA.SPEAK_AREA_TOOLTIP, sourceLangCode);
+                MatomoAnalytics.TrackTTS(SPEAK_AREA.Dictionary, sourceLangCode);
             }
         }
 
@@ -1052,42 +1061,42 @@ var waittimer = setInterval(function() {
             // applies to the other search helpers.
             var url = "https://www.google.com/search?q=" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_GOOGLE);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.Google);
         }
 
         private void SearchWiki(string keyword)
         {
             var url = "https://en.wikipedia.org/wiki/" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_WIKI);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.Wiki);
         }
 
         private void SearchYoutube(string keyword)
         {
             var url = "https://www.youtube.com/results?search_query=" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_YOUTUBE);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.YouTube);
         }
 
         private void SearchBaidu(string keyword)
         {
             var url = "https://www.baidu.com/s?wd=" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_BAIDU);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.Baidu);
         }
 
         private void SearchYouku(string keyword)
         {
             var url = "https://so.youku.com/search_video/q_" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_YOUKU);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.Youku);
         }
 
         private void SearchBaiduWiki(string keyword)
         {
             var url = "https://baike.baidu.com/item/" + Uri.EscapeDataString(keyword ?? string.Empty);
             GoURL(url);
-            MatomoAnalytics.TrackSearch(SEARCH_TARGET.SEARCH_TARGET_BDWIKI);
+            MatomoAnalytics.TrackSearch(SEARCH_TARGET.BaiduBaike);
         }
 
         private void GoURL(string url)
