@@ -19,7 +19,7 @@ namespace WpsGo
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// The bookmark window while it is open; dialogs take it as their owner then.
+        /// The bookmark window while it is open; the connect error dialog takes it as owner then.
         /// </summary>
         public Window bookmarkWindow = null;
 
@@ -87,6 +87,7 @@ namespace WpsGo
             update.Abort();
             GlobalEvent.CloseApp();
             dictionaryWindow?.Close();
+            bookmarkWindow?.Close();
             ClientManager.Stop();
             ReleaseEngines();
             // App's only way out, since it shuts down explicitly.
@@ -240,7 +241,21 @@ namespace WpsGo
             }));
         }
 
-        private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
+        private void BtnBookmarks_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (bookmarkWindow == null)
+            {
+                bookmarkWindow = new Bookmark.BookmarkWindow();
+                bookmarkWindow.Closed += (s, args) => bookmarkWindow = null;
+                bookmarkWindow.Show();
+            }
+            else
+            {
+                bookmarkWindow.Activate();
+            }
+        }
+
+                private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
         {
             MailToUtility.SendSupportMail(true);
         }

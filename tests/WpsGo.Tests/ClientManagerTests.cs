@@ -24,7 +24,8 @@ namespace WpsGo.Tests
             pen.AddFile("excerpts/fox.txt", Encoding.UTF8.GetBytes("The quick brown fox."));
             pen.AddFile("recordings/memo.wav", Enumerable.Range(0, 50000).Select(i => (byte)i).ToArray());
             pen.AddFile("recordings/memo.txt", Encoding.UTF8.GetBytes("memo text"));
-            pen.AddFile("words.json", Encoding.UTF8.GetBytes("[{\"id\":\"w1\",\"word\":\"apple\",\"translation\":\"{}\",\"word_language\":\"en\",\"translation_language\":\"zh-TW\"}]"));
+            pen.AddFile("words.json", Encoding.UTF8.GetBytes("[{\"id\":\"w1\",\"word\":\"apple\",\"translation\":\"{\\\"def\\\":[]}\",\"word_language\":\"en\",\"translation_language\":\"zh-TW\"}," +
+                "{\"id\":\"w2\",\"word\":\"good morning\",\"translation\":\"早安\",\"word_language\":\"en\",\"translation_language\":\"zh-TW\",\"isSentence\":true}]"));
         }
 
         public void Dispose()
@@ -144,6 +145,33 @@ namespace WpsGo.Tests
 
             ButtonArgs button = await Next<ButtonArgs>(h => ClientManager.ButtonPressed += h, h => ClientManager.ButtonPressed -= h, () => { pen.WriteLine("button A"); return true; });
             Assert.Equal(WpsButton.A, button.Button);
+        }
+
+        [Fact]
+        public async Task PenVocabulary_IsKeptOnceAsPenBookmarks()
+        {
+            await ConnectAsync();
+            string file = Path.Combine(pen.Folder, "bookmarks.json");
+            var manager = new Bookmark.BookmarkManager(file);
+
+            Assert.Equal(2, await Import(manager));
+            var apple = manager.GetAll().Single(b => b.Text == "apple");
+            Assert.Equal(Bookmark.Source.Pen, apple.BookmarkSource);
+            Assert.Equal(Bookmark.BookmarkType.Vocabulary, apple.BookmarkType);
+            Assert.Equal("{\"def\":[]}", apple.Translation);
+            Assert.Equal(("en", "zh-TW"), (apple.SourceLanguage, apple.TargetLanguage));
+            Assert.Equal(Bookmark.BookmarkType.Sentence, manager.GetAll().Single(b => b.Text == "good morning").BookmarkType);
+
+            Assert.Equal(0, await Import(new Bookmark.BookmarkManager(file)));
+            Assert.Equal(2, Assert.Single(new Bookmark.BookmarkManager(file).Categories).Bookmarks.Count);
+        }
+
+        private static async Task<int> Import(Bookmark.BookmarkManager manager)
+        {
+            var added = new TaskCompletionSource<int>();
+            Assert.True(Bookmark.PenVocabulary.Import(manager, n => added.TrySetResult(n)));
+            Assert.Same(added.Task, await Task.WhenAny(added.Task, Task.Delay(WAIT_MS)));
+            return added.Task.Result;
         }
 
         [Fact]

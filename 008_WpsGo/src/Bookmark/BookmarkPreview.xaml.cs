@@ -182,6 +182,7 @@ namespace WpsGo.Bookmark
                 webView2.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
                 webView2.CoreWebView2.Settings.AreDevToolsEnabled = false;
                 webView2.CoreWebView2.NavigationCompleted += CoreWebView2_NavigationCompleted;
+                webView2.CoreWebView2.AddHostObjectToScript("WebViewCallback", new Tools.WebViewCallback(WebViewCallback_OnMessage));
                 // Loaded can fire again when the control is re-added to the tree. The flag keeps
                 // the static callbacks from being subscribed twice, which would navigate twice per
                 // result.
@@ -368,7 +369,15 @@ namespace WpsGo.Bookmark
             if (!string.IsNullOrEmpty(e.URL)) webView2.CoreWebView2.Navigate(e.URL);
         }
 
-        private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
+        /// <summary>
+        /// The page script's first result text (empty when the page found nothing).
+        /// </summary>
+        private void WebViewCallback_OnMessage(string text, string engine, int count)
+        {
+            Logger.WriteLog("BookmarkPreview", LOG_LEVEL.TRACE, $"{engine} page result after {count} ticks: {text}");
+        }
+
+                private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
         {
             var msg = "Error: " + e.URL;
             Console.WriteLine(msg);
