@@ -109,7 +109,9 @@ namespace WpsGo.Translate
 			PPTRANSLATION_ERROR_PARAMETER_INVALID = 7,
 			PPTRANSLATION_ERROR_NOT_ENOUGH_MEMORY = 8,
 			PPDICTIONARY_ERROR_PARSINGERROR = 9,
-			PPTRANSLATION_PREV_CALL_CANCEL = 10
+			PPTRANSLATION_PREV_CALL_CANCEL = 10,
+			// The name the dictionary and translation wrappers give 4: a pair they do not translate.
+			PPTRANSLATION_ERROR_LANGUAGE_NOT_TRANSLATE = PPTRANSLATION_NEED_GOOGLE_TRANSLATION
 		}
 
 		private static PPTranslationCSharp.PPTranslation PPDictObj;

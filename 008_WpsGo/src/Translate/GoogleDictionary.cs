@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using Result = WpsGo.Translate.Baidu.BaiduResult;
 
 namespace WpsGo.Translate
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using Result = WpsGo.Translate.Baidu.BaiduResult;
 
 namespace WpsGo.Translate
 {
