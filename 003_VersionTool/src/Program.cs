@@ -6,8 +6,8 @@ namespace VersionTool
 	{
 		static void Main(string[] args)
 		{
-			// Without a manifest declaring newer Windows support, Windows 8.1 and later report
-			// 6.2.
+			// app.manifest declares support up to Windows 10 (which covers 11), so Windows 8.1
+			// and later report their real version, not 6.2.
 			Console.WriteLine(Environment.OSVersion.VersionString);
 		}
 	}

@@ -24,6 +24,10 @@ namespace WpsGo
             TB_RELEASE_NOTE_CONTENT.ContextMenu = null;
             TB_RELEASE_NOTE_CONTENT.Text = releaseNote;
             TB_UPDATE_MSG.Text = Properties.Resources.UpdateVersionText1+" " + version + " " + Properties.Resources.UpdateVersionText2;
+            TB_RELEASE_NOTE.Text = Properties.Resources.UpdateReleaseNote;
+            CB_NEXT_CHECK.Content = Properties.Resources.UpdateNoAutoCheck;
+            BTN_NOT_NOW.Content = Properties.Resources.BtnNotNow;
+            BTN_UPDATE.Content = Properties.Resources.BtnUpdate;
 
             // The handler is never removed, so the static event keeps this window reachable after
             // it closes.
