@@ -87,7 +87,7 @@ namespace lansatix
       }
 
       DebugWriter.WriteLog3("MainWindow...result " + result);
-      if (App.IsNeedRunApp())
+      if (App.IsNeedRunApp() && File.Exists(Global.ProductExe))
       {
         Process.Start(Global.ProductExe);
       }

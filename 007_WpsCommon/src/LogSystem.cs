@@ -14,10 +14,23 @@ namespace WpsCommon
         LL_TRACE_LOG = 4,
 
         // Names the callers use for the same levels.
-        ERROR = LL_SERIOUS_ERROR, Error = LL_SERIOUS_ERROR, ERR = LL_SERIOUS_ERROR, LV_ERROR = LL_SERIOUS_ERROR, EXCEPTION = LL_SERIOUS_ERROR,
-        WARN = LL_SUB_FUNC, Warn = LL_SUB_FUNC, WARNING = LL_SUB_FUNC, Warning = LL_SUB_FUNC, IMPOR = LL_SUB_FUNC,
-        INFO = LL_NORMAL_LOG, Info = LL_NORMAL_LOG, DEBUG = LL_NORMAL_LOG, Debug = LL_NORMAL_LOG,
-        TRACE = LL_TRACE_LOG, Verbose = LL_TRACE_LOG, TEST = LL_TRACE_LOG
+        ERROR = LL_SERIOUS_ERROR,
+        Error = LL_SERIOUS_ERROR,
+        ERR = LL_SERIOUS_ERROR,
+        LV_ERROR = LL_SERIOUS_ERROR,
+        EXCEPTION = LL_SERIOUS_ERROR,
+        WARN = LL_SUB_FUNC,
+        Warn = LL_SUB_FUNC,
+        WARNING = LL_SUB_FUNC,
+        Warning = LL_SUB_FUNC,
+        IMPOR = LL_SUB_FUNC,
+        INFO = LL_NORMAL_LOG,
+        Info = LL_NORMAL_LOG,
+        DEBUG = LL_NORMAL_LOG,
+        Debug = LL_NORMAL_LOG,
+        TRACE = LL_TRACE_LOG,
+        Verbose = LL_TRACE_LOG,
+        TEST = LL_TRACE_LOG
     }
 
     public static class Logger

@@ -89,6 +89,7 @@ namespace WpsGo
             dictionaryWindow?.Close();
             bookmarkWindow?.Close();
             ClientManager.Stop();
+            Settings.Default.Save();
             ReleaseEngines();
             // App's only way out, since it shuts down explicitly.
             GlobalEvent.FreeMutex();
@@ -145,12 +146,13 @@ namespace WpsGo
 
         private void BtnConnectIp_OnClick(object sender, RoutedEventArgs e)
         {
-            new ConnectWindow { Owner = this }.ShowDialog();
+            if (new ConnectWindow { Owner = this }.ShowDialog() == true)
+                sendLangOnDeviceInfo = true;
         }
 
         private void BtnFiles_OnClick(object sender, RoutedEventArgs e)
         {
-            new ListFileWindow(false) { Owner = this }.Show();
+            new ListFileWindow(false) { Owner = this }.ShowDialog();
         }
 
         /// <summary>
@@ -187,15 +189,13 @@ namespace WpsGo
                 if (!Settings.Default.HideDictionaryTip)
                     new DictionayTutorial { Owner = this }.ShowDialog();
                 dictionaryWindow = new DictionaryWindow(text, languageCode, null);
-                // Only a dictionary on screen takes the engine's page links.
-                dictionaryWindow.IsVisibleChanged += (s, e) => GlobalEvent.SetDictionaryCallback((bool)e.NewValue);
                 dictionaryWindow.Closed += (s, e) => dictionaryWindow = null;
                 dictionaryWindow.Show();
             }
             else
             {
-                dictionaryWindow.SetWord(text);
                 dictionaryWindow.SetSourceLanguage(languageCode);
+                dictionaryWindow.SetWord(text);
                 dictionaryWindow.Activate();
             }
         }
@@ -246,7 +246,10 @@ namespace WpsGo
             if (bookmarkWindow == null)
             {
                 bookmarkWindow = new Bookmark.BookmarkWindow();
-                bookmarkWindow.Closed += (s, args) => bookmarkWindow = null;
+                // The dictionary takes Baidu's page links except while the bookmarks are active.
+                bookmarkWindow.Activated += (s, args) => GlobalEvent.SetDictionaryCallback(false);
+                bookmarkWindow.Deactivated += (s, args) => GlobalEvent.SetDictionaryCallback(true);
+                bookmarkWindow.Closed += (s, args) => { bookmarkWindow = null; GlobalEvent.SetDictionaryCallback(true); };
                 bookmarkWindow.Show();
             }
             else
@@ -255,7 +258,7 @@ namespace WpsGo
             }
         }
 
-                private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
+        private void BtnSupport_OnClick(object sender, RoutedEventArgs e)
         {
             MailToUtility.SendSupportMail(true);
         }

@@ -49,7 +49,7 @@ namespace WpsGo
 
         /// <summary>
         /// The speech, dictionary and translation engines, once for the whole run; MainWindow
-        /// releases them on exit. A native engine that is missing leaves only its lookups failing.
+        /// releases them on exit. A start error is logged and leaves the later engines unstarted.
         /// </summary>
         private static void InitEngines()
         {

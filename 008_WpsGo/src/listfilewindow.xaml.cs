@@ -605,6 +605,7 @@ namespace WpsGo
             if (e.Reply != ReplyResult.Success)
             {
                 ShowErrorMessage(Properties.Resources.MsgDownloadError + "\n" + e.Reply.ToString());
+                isDownloading = false;
                 SetUiEnable(true);
                 SetDownloadProgress(false);
                 ClientManager.ResumeHeartBeat();
@@ -613,6 +614,7 @@ namespace WpsGo
             {
                 Logger.WriteLog(LOG_TAG, LOG_LEVEL.ERROR, "RecordRespond give null data!");
                 ShowErrorMessage(Properties.Resources.MsgDownloadError);
+                isDownloading = false;
                 SetUiEnable(true);
                 SetDownloadProgress(false);
                 ClientManager.ResumeHeartBeat();
@@ -639,6 +641,7 @@ namespace WpsGo
                 {
                     Logger.WriteLog(LOG_TAG, LOG_LEVEL.ERROR, "Save record data error: " + ex.Message);
                     ShowErrorMessage(Properties.Resources.MsgSaveError + "\n" + ex.Message);
+                    isDownloading = false;
                     SetUiEnable(true);
                     SetDownloadProgress(false);
                     ClientManager.ResumeHeartBeat();

@@ -94,6 +94,8 @@ namespace WpsGo.Bookmark
         public void HideAll()
         {
             Baidu.ForceStop();
+            bookmark = null;
+            waitBaidu = false;
             progress.Visibility = Visibility.Collapsed;
             webView2.Visibility = Visibility.Collapsed;
             vocabularyBox.Visibility = Visibility.Collapsed;
@@ -365,6 +367,7 @@ namespace WpsGo.Bookmark
         private void Baidu_UrlCallback(object sender, BaiduUrlArgs e)
         {
             Logger.WriteLog("BookmarkPreview", LOG_LEVEL.DEBUG, "UrlCallback: " + e.URL);
+            if (!waitBaidu) return;
             // An empty URL is ignored, which leaves the spinner running and waitBaidu set.
             if (!string.IsNullOrEmpty(e.URL)) webView2.CoreWebView2.Navigate(e.URL);
         }
@@ -377,7 +380,7 @@ namespace WpsGo.Bookmark
             Logger.WriteLog("BookmarkPreview", LOG_LEVEL.TRACE, $"{engine} page result after {count} ticks: {text}");
         }
 
-                private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
+        private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
         {
             var msg = "Error: " + e.URL;
             Console.WriteLine(msg);

@@ -188,11 +188,11 @@ namespace WpsGo.Tools
                 if (op != null)
                 {
                     result = tracker.SendOperation((WPS_OP)op);
-                    // A successful daily launch is always followed by a login, so a daily launch
-                    // is never counted without one.
+                    // A successful Launch is always followed by a LaunchDaily, so a Launch is
+                    // never counted without one.
                     if (result.ExcptionType == TrackerExcptionType.Success && op == WPS_OP.Launch)
                     {
-                        result = tracker.SendOperation(WPS_OP.LaunchDaily); // 搭配 daily launch
+                        result = tracker.SendOperation(WPS_OP.LaunchDaily); // 搭配 Launch
                     }
                 }
                 else if (customOps != null) // custom
@@ -279,8 +279,8 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            // Launch and login do not go straight to the tracker. They pass through the once-a-day
-            // logic in DaliyUse.
+            // Launch and LaunchDaily do not go straight to the tracker. They pass through the
+            // once-a-day logic in DaliyUse.
             if (op == WPS_OP.Launch || op == WPS_OP.LaunchDaily)
                 DaliyUse();
             else
@@ -324,7 +324,7 @@ namespace WpsGo.Tools
             if (doNotTrack)
                 return;
 
-            // Example: "SPEAK/<area>/en".
+            // Example: "Speak/<area>/en".
             string op = WPS_OP.Speak.ToString() + "/" + area.ToString() + "/" + sourceLang;
             TryDoWork(new List<string>() { op });
         }
@@ -437,8 +437,8 @@ namespace WpsGo.Tools
         {
             try
             {
-                // MinValue means no launch has been stored yet, so the first run counts as a daily
-                // launch.
+                // MinValue means no launch has been stored yet, so the first run counts as a
+                // Launch.
                 DateTime lastTime = Properties.Settings.Default.LastLaunchTime;
                 if (lastTime == DateTime.MinValue)
                 {
@@ -448,7 +448,7 @@ namespace WpsGo.Tools
                 {
                     // The stored time is cut to midnight, so any launch on a later calendar date
                     // gives Days >= 1. For example, last 23:50 and now 00:10 the next day gives
-                    // diff 1 day 0:10, which counts as a daily launch.
+                    // diff 1 day 0:10, which counts as a Launch.
                     DateTime last = new DateTime(lastTime.Year, lastTime.Month, lastTime.Day);
                     DateTime now = DateTime.Now;
                     var diff = now - last;
@@ -474,8 +474,8 @@ namespace WpsGo.Tools
         }
 
         /// <summary>
-        /// Builds the launch and login names into a single custom op list so that both go out in
-        /// one worker run. The caller name is added as a suffix, for example "LOGIN/Tray".
+        /// Builds the Launch and LaunchDaily names into a single custom op list so that both go out
+        /// in one worker run. The caller name is added as a suffix, for example "LaunchDaily/Tray".
         /// </summary>
         private static void DaliyUse(string callerName)
         {
@@ -488,8 +488,8 @@ namespace WpsGo.Tools
             if (lastTime == DateTime.MinValue)
             {
                 ops.Add(WPS_OP.Launch.ToString() + callerName);
-                // Always paired with the daily launch, as in SendWorker_DoWork.
-                ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 daily launch
+                // Always paired with the Launch, as in SendWorker_DoWork.
+                ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 Launch
             }
             else
             {
@@ -499,7 +499,7 @@ namespace WpsGo.Tools
                 if (diff.Days >= 1)
                 {
                     ops.Add(WPS_OP.Launch.ToString() + callerName);
-                    ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 daily launch
+                    ops.Add(WPS_OP.LaunchDaily.ToString() + callerName); // 搭配 Launch
                 }
                 else if (diff.Days == 0)
                     ops.Add(WPS_OP.LaunchDaily.ToString() + callerName);

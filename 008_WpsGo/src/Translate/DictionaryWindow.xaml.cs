@@ -802,7 +802,7 @@ var waittimer = setInterval(function() {
             Logger.WriteLog("Dictionary", LOG_LEVEL.Verbose, $"{engine} page result after {count} ticks: {text}");
         }
 
-                private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
+        private void Baidu_ErrorCallback(object sender, BaiduUrlArgs e)
         {
             var errorText = "Error: " + e.URL;
             Console.WriteLine(errorText);
