@@ -64,6 +64,39 @@ namespace WpsGo.Tests
         }
     }
 
+    public class DictionaryEngineTests
+    {
+        [Fact]
+        public void GoogleDictionary_LinksAPairWithADictionary_OtherPairsGoToTranslation_WhichHasNoService()
+        {
+            GoogleDictionary.Init(false);
+            GoogleTranslate.Init(false);
+            Assert.True(Baidu.Init(false));
+            string link = null;
+            EventHandler<BaiduUrlArgs> onUrl = (sender, e) => link = e.URL;
+            Baidu.UrlCallback += onUrl;
+            try
+            {
+                Assert.Equal(0, Baidu.GoogleDictionaryWV2("en", "ja", "apple", 1));
+                Assert.Equal("https://translate.google.com/?hl=en&sl=en&tl=ja&text=apple&op=translate", link);
+
+                link = null;
+                Assert.Equal(6, Baidu.GoogleDictionaryWV2("ja", "fr", "りんご", 1));
+                Assert.Null(link);
+                Assert.Equal(Baidu.BaiduResult.PPTRANSLATION_ERROR_NETUNAVAILABLE, GoogleTranslate.TranslateContext(
+                    GoogleTranslate.GetPPTranslateId("ja"), GoogleTranslate.GetPPTranslateId("fr"), 1, "りんご", out string text, out _));
+                Assert.Equal(string.Empty, text);
+                Assert.Equal(Baidu.BaiduResult.PPTRANSLATION_ERROR_LANGUAGE_NOT_TRANSLATE, GoogleTranslate.TranslateContext(
+                    GoogleTranslate.GetPPTranslateId("ja"), GoogleTranslate.GetPPTranslateId("ja"), 1, "りんご", out _, out _));
+                Assert.Equal(6, Baidu.Translate(Baidu.GetBaiduTranslateId("ja"), Baidu.GetBaiduTranslateId("fr"), "りんご", out text));
+            }
+            finally
+            {
+                Baidu.UrlCallback -= onUrl;
+            }
+        }
+    }
+
     public class LanguageIdTests
     {
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -216,6 +217,59 @@ namespace WpsGo.Tests
                 WebRequest.DefaultWebProxy = saved;
                 listener.Stop();
             }
+        }
+    }
+
+    public class StarDictTests : IDisposable
+    {
+        private readonly string config = Path.Combine(Path.GetTempPath(), "stardict-" + Guid.NewGuid().ToString("N"));
+        private readonly string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public StarDictTests()
+        {
+            // Mono takes the roaming AppData folder, under which StarDict keeps its root, from here.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+            Directory.Delete(config, true);
+        }
+
+        [Fact]
+        public void ImportedDictionary_IsListed_Opened_AndSearched()
+        {
+            string source = Directory.CreateDirectory(Path.Combine(config, "download")).FullName;
+            var idx = new List<byte>();
+            foreach (var (word, offset) in new[] { ("apple", 0), ("pear", 13) })
+            {
+                idx.AddRange(Encoding.UTF8.GetBytes(word + "\0"));
+                idx.AddRange(new byte[] { 0, 0, 0, (byte)offset, 0, 0, 0, 13 });
+            }
+            File.WriteAllBytes(Path.Combine(source, "fruit.idx"), idx.ToArray());
+            File.WriteAllText(Path.Combine(source, "fruit.dict"), "a round fruita sweet fruit");
+            File.WriteAllText(Path.Combine(source, "fruit.ifo"), "StarDict's dict ifo file\nversion=2.4.2\nwordcount=2\nidxfilesize=" + idx.Count
+                + "\nbookname=Fruit\nsametypesequence=m\n");
+
+            var importer = new StarDict();
+            Assert.True(importer.Initial());
+            Assert.Equal(1, importer.ImportDict(IntPtr.Zero, Path.Combine(source, "fruit.ifo")));
+            importer.Destroy();
+
+            var dict = new StarDict();
+            Assert.True(dict.Initial());
+            var names = new List<string>();
+            dict.GetDictList(ref names);
+            Assert.Equal(new[] { "Fruit" }, names);
+            Assert.Equal(1, dict.OpenDict("Fruit"));
+            string definition = null;
+            Assert.True(dict.SearchOnDict("pear", ref definition));
+            Assert.Equal("a sweet fruit", definition);
+            Assert.True(dict.SearchOnDict(" Apple,", ref definition));
+            Assert.Equal("a round fruit", definition);
+            Assert.False(dict.SearchOnDict("plum", ref definition));
+            dict.Destroy();
         }
     }
 }
