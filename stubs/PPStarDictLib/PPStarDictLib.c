@@ -33,6 +33,9 @@
 
 typedef uint16_t u16;
 
+/* The files of one dictionary. */
+static const char *const dictExtensions[] = { ".ifo", ".idx", ".dict" };
+
 /* PSTARDICT_LIST */
 typedef struct DictNode
 {
@@ -141,11 +144,11 @@ static char *to8(const u16 *s, int path)
     return out;
 }
 
-/* dir\name.ext */
-static void join16(u16 *out, const u16 *dir, const u16 *name, const char *ext)
+/* dir\name.ext into out of cap units; empty when it does not fit. */
+static void join16(u16 *out, size_t cap, const u16 *dir, const u16 *name, const char *ext)
 {
     size_t n = len16(dir), m = len16(name), e = strlen(ext), i;
-    if (n + m + e + 2 > MAX_PATH_UNITS)
+    if (n + m + e + 2 > cap)
     {
         out[0] = 0;
         return;
@@ -253,7 +256,7 @@ static char *read_ifo(const u16 *root, const u16 *stem, char *bookname, size_t c
 {
     u16 path[MAX_PATH_UNITS];
     char *ifo;
-    join16(path, root, stem, ".ifo");
+    join16(path, MAX_PATH_UNITS, root, stem, ".ifo");
     ifo = read_all(path, NULL);
     if (ifo && (strncmp(ifo, "StarDict's dict ifo file", 24) != 0 || !ifo_value(ifo, "bookname", bookname, cap)))
     {
@@ -279,8 +282,8 @@ static void add_dict(Service *s, const u16 *stem, size_t stemLength)
     char *ifo;
     u16 *name;
     copy16(node->wszGuid, stem, stemLength, MAX_NAME);
-    join16(node->wszDatFilePath, s->root, node->wszGuid, ".idx");
-    join16(node->wszDictFilePath, s->root, node->wszGuid, ".dict");
+    join16(node->wszDatFilePath, MAX_NAME, s->root, node->wszGuid, ".idx");
+    join16(node->wszDictFilePath, MAX_NAME, s->root, node->wszGuid, ".dict");
     ifo = read_ifo(s->root, node->wszGuid, bookname, sizeof(bookname));
     if (!ifo || !bookname[0] || !file_exists(node->wszDatFilePath) || !file_exists(node->wszDictFilePath))
     {
@@ -325,7 +328,7 @@ static int scan_root(Service *s)
         WIN32_FIND_DATAW found;
         u16 pattern[MAX_PATH_UNITS], star[] = { '*', 0 };
         HANDLE h;
-        join16(pattern, s->root, star, ".ifo");
+        join16(pattern, MAX_PATH_UNITS, s->root, star, ".ifo");
         h = FindFirstFileW((const wchar_t *)pattern, &found);
         if (h == INVALID_HANDLE_VALUE)
             return GetLastError() == ERROR_FILE_NOT_FOUND;
@@ -465,7 +468,6 @@ API(int) PPSD_GetMsgID(Service *s, uint32_t *Msg_Count, uint32_t *Msg_Progress, 
 /* lpFilePath is the dictionary's .ifo; 1 when it was copied into the root folder and listed. */
 API(int) PPSD_ImportDict(Service *s, void *hWnd, const u16 *lpFilePath)
 {
-    static const char *const extensions[] = { ".ifo", ".idx", ".dict" };
     u16 from[MAX_PATH_UNITS], to[MAX_PATH_UNITS], dir[MAX_PATH_UNITS], stem[MAX_NAME];
     char bookname[MAX_NAME * 3];
     char *ifo;
@@ -482,8 +484,8 @@ API(int) PPSD_ImportDict(Service *s, void *hWnd, const u16 *lpFilePath)
     free(ifo);
     for (i = 0; i < 3; i++)
     {
-        join16(from, dir, stem, extensions[i]);
-        join16(to, s->root, stem, extensions[i]);
+        join16(from, MAX_PATH_UNITS, dir, stem, dictExtensions[i]);
+        join16(to, MAX_PATH_UNITS, s->root, stem, dictExtensions[i]);
         if (!copy_file(from, to))
             return 0;
     }
@@ -599,14 +601,13 @@ API(int) PPSD_IsStringInDict(Service *s, uint32_t dwMode, const u16 *lpSearchWor
 /* Removes the dictionary's files from the root folder and the list. */
 API(int) PPSD_DeleteDict(Service *s, const u16 *lpGuid)
 {
-    static const char *const extensions[] = { ".ifo", ".idx", ".dict" };
     u16 path[MAX_PATH_UNITS];
     int i;
     if (!find_dict(s, lpGuid))
         return 0;
     for (i = 0; i < 3; i++)
     {
-        join16(path, s->root, lpGuid, extensions[i]);
+        join16(path, MAX_PATH_UNITS, s->root, lpGuid, dictExtensions[i]);
         remove16(path);
     }
     scan_root(s);
