@@ -20,6 +20,7 @@ namespace WpsGo
             {
                 Console.WriteLine(ex);
                 WpsCommon.Logger.WriteLog("Startup", WpsCommon.LOG_LEVEL.ERROR, "Unhandled app error:\n" + ((ex != null) ? ex.ToString() : null));
+                Shutdown(-1);
             }
         }
 

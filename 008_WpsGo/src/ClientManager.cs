@@ -366,7 +366,6 @@ namespace WpsGo
             while (isWorking)
             {
                 Thread.Sleep(WAIT_MS);
-                return false;
             }
 
             if (!isConnected)
@@ -384,10 +383,10 @@ namespace WpsGo
 
         private static void Client_ServerMessage(object sender, MessageArgs e)
         {
-            isWorking = false;
-
+            // Only a response ends the request in flight; a notice may arrive before it.
             if (e.Message is ResponsePacket)
             {
+                isWorking = false;
                 ResponsePacket packet = (ResponsePacket)e.Message;
                 if (packet.RequestSerial != serial)
                 {
@@ -765,7 +764,11 @@ namespace WpsGo
             Console.WriteLine($"Sending request #{serial} {packet.Command}");
             WriteLog(LOG_LEVEL.TRACE, $"Sending request #{serial} {packet.Command}");
 
-            return client.SendRequest(packet, data);
+            // A request that was not sent gets no response, so it no longer holds the line.
+            bool sent = client.SendRequest(packet, data);
+            if (!sent)
+                isWorking = false;
+            return sent;
         }
 
         private static void WriteLog(LOG_LEVEL level, string log)
@@ -787,7 +790,7 @@ namespace WpsGo
         private static bool Ping(string address)
         {
             string logMsg;
-            Ping pinger = new Ping();
+            using Ping pinger = new Ping();
             try
             {
                 PingReply reply = pinger.Send(address, 1000);

@@ -28,6 +28,9 @@ namespace WpsGo
         [DllImport("gdi32.dll", SetLastError = true)]
         static extern bool DeleteObject(IntPtr hObject);
 
+        [DllImport("user32.dll", SetLastError = true)]
+        static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Returns null on any failure, so callers must accept an image with no source.
         /// </summary>
@@ -67,8 +70,10 @@ namespace WpsGo
                 // giving null.
                 Marshal.ThrowExceptionForHR(SHGetStockIconInfo(id, SHGSI.SHGSI_ICON, ref info));
 
-                // The stock icon handle in info.hIcon is never released with DestroyIcon here.
-                System.Drawing.Bitmap bitmap = System.Drawing.Icon.FromHandle(info.hIcon).ToBitmap();
+                // The bitmap is a copy, so the stock icon handle in info.hIcon is released at once.
+                using System.Drawing.Icon stockIcon = System.Drawing.Icon.FromHandle(info.hIcon);
+                using System.Drawing.Bitmap bitmap = stockIcon.ToBitmap();
+                DestroyIcon(info.hIcon);
 
                 using (MemoryStream ms = new MemoryStream())
                 {

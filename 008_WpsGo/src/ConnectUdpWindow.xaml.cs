@@ -58,6 +58,7 @@ namespace WpsGo
             hSource?.RemoveHook(WndProc);
 
             listener.Close();
+            ClientManager.DeviceInfoRespond -= ClientManager_DeviceInfoRespond;
 
             WriteLog(LOG_LEVEL.Info, "ConnectWindow close.");
         }
@@ -379,10 +380,11 @@ namespace WpsGo
                 ManagementScope wmiScope = new ManagementScope(string.Format(@"\\{0}\root\{1}", "localhost", scope), null);
                 wmiScope.Connect();
                 ObjectQuery oQuery = new ObjectQuery("SELECT * FROM FirewallProduct");
-                ManagementObjectSearcher SearchProcedure = new ManagementObjectSearcher(wmiScope, oQuery);
+                using ManagementObjectSearcher SearchProcedure = new ManagementObjectSearcher(wmiScope, oQuery);
+                using ManagementObjectCollection products = SearchProcedure.Get();
 
                 // Only the first firewall product found is reported, because of the break.
-                foreach (var item in SearchProcedure.Get())
+                foreach (var item in products)
                 {
                     result = true;
                     name = item["displayName"].ToString();

@@ -62,6 +62,7 @@ namespace WpsGo
         private void ConnectWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             hSource?.RemoveHook(WndProc);
+            ClientManager.LanguageSet -= ClientManager_LanguageSet;
         }
 
         private void ConnectWindow_Loaded(object sender, RoutedEventArgs e)

@@ -12,7 +12,7 @@ namespace WpsGo
         {
             InitializeComponent();
 
-            // The static event keeps a reference to this window, and the handler is never removed.
+            // Removed again when the window closes, so the static event does not keep it.
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
         }
 
@@ -28,6 +28,7 @@ namespace WpsGo
 
         private void DictionayTutorial_OnClosing(object sender, CancelEventArgs e)
         {
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             // The tip is hidden only when the box is checked; unchecking never resets a saved
             // choice.
             if (chkDontShow.IsChecked == true)

@@ -29,8 +29,7 @@ namespace WpsGo
             BTN_NOT_NOW.Content = Properties.Resources.BtnNotNow;
             BTN_UPDATE.Content = Properties.Resources.BtnUpdate;
 
-            // The handler is never removed, so the static event keeps this window reachable after
-            // it closes.
+            // Removed again when the window closes, so the static event does not keep it.
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
         }
 
@@ -40,6 +39,7 @@ namespace WpsGo
         }
         private void MainWnd_Closing(object sender, CancelEventArgs e)
         {
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             // Ticking CB_NEXT_CHECK turns automatic update checks off; unchecked or indeterminate
             // (null) leaves them on. Runs on every close path, including app shutdown.
             Properties.Settings.Default.AutoUpdate = !(CB_NEXT_CHECK.IsChecked == true);

@@ -383,6 +383,7 @@ namespace WpsGo
                 ClientManager.RecordProgressChanged -= ClientManager_RecordProgressChanged;
                 ClientManager.Disconnected -= ClientManager_Disconnected;
                 GlobalEvent.OnClientReconnected -= GlobalEvent_OnClientReconnected;
+                GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             }
         }
 

@@ -61,6 +61,9 @@ namespace WpsGo.Bookmark
 
         private void BookmarkPreview_Loaded(object sender, RoutedEventArgs e)
         {
+            // Unloaded detaches it, so a control loaded again attaches it once more.
+            TTS.SpeakCompleted -= TTS_SpeakCompleted;
+            TTS.SpeakCompleted += TTS_SpeakCompleted;
         }
 
         private void BookmarkPreview_Unloaded(object sender, RoutedEventArgs e)
@@ -70,6 +73,7 @@ namespace WpsGo.Bookmark
             Baidu.ForceStop();
             Baidu.UrlCallback -= Baidu_UrlCallback;
             Baidu.ErrorCallback -= Baidu_ErrorCallback;
+            baiduLoaded = false;
             TTS.SpeakCompleted -= TTS_SpeakCompleted;
             if (webView2.CoreWebView2 != null)
             {
@@ -107,10 +111,15 @@ namespace WpsGo.Bookmark
             // Both ids are compared through null-propagation, so two null bookmarks, or a bookmark
             // with the same Id as the current one, return early. Reselecting the same item
             // therefore keeps the current page, scroll position and speak state. A null b with a
-            // non-null current bookmark goes on to the type checks below.
+            // non-null current bookmark hides the preview.
             if (bookmark?.Id == b?.Id)
                 // same id, no need update
                 return;
+            if (b == null)
+            {
+                HideAll();
+                return;
+            }
             bookmark = b;
             // Cleared before anything else so that a NavigationCompleted arriving late for the
             // previous bookmark is ignored and does not inject a script into the new preview.
@@ -804,7 +813,9 @@ var waittimer = setInterval(function() {
             vocabularyRun.Text = bookmark.Text;
 
             // The same vocabularyRun instance is reused. Its font size therefore keeps the changes
-            // made by Font_Larger and Font_Smaller.
+            // made by Font_Larger and Font_Smaller. It leaves its old paragraph first, since a run
+            // can belong to one paragraph only.
+            (vocabularyRun.Parent as Paragraph)?.Inlines.Remove(vocabularyRun);
             flow.Blocks.Add(new Paragraph(vocabularyRun));
             // The layout is chosen by language pair: a Japanese target uses the Japanese schema, a
             // zh source with an en target uses a list of English entries, and every other pair
@@ -1025,9 +1036,9 @@ var waittimer = setInterval(function() {
 
         private void Font_Larger(object sender, RoutedEventArgs e)
         {
-            // The limit is checked before incrementing, so fontStep can reach FONT_MAX_STEP + 1
-            // (5). From 0 that gives at most +10 pt and a +0.5 zoom.
-            if (fontStep > FONT_MAX_STEP) return;
+            // The limit is checked before incrementing, so fontStep stops at FONT_MAX_STEP (4).
+            // From 0 that gives at most +8 pt and a +0.4 zoom.
+            if (fontStep >= FONT_MAX_STEP) return;
             fontStep++;
             flowDoc.FontSize += 2;
             vocabularyRun.FontSize += 2;
@@ -1045,9 +1056,9 @@ var waittimer = setInterval(function() {
 
         private void Font_Smaller(object sender, RoutedEventArgs e)
         {
-            // The limit is checked before decrementing, so fontStep can reach FONT_MIN_STEP - 1
-            // (-3). From 0 that gives at most -6 pt and a -0.3 zoom.
-            if (fontStep < FONT_MIN_STEP) return;
+            // The limit is checked before decrementing, so fontStep stops at FONT_MIN_STEP (-2).
+            // From 0 that gives at most -4 pt and a -0.2 zoom.
+            if (fontStep <= FONT_MIN_STEP) return;
             fontStep--;
             flowDoc.FontSize -= 2;
             vocabularyRun.FontSize -= 2;

@@ -54,15 +54,15 @@ namespace WpsGo.Tools
         /// <returns></returns>
         public static string SwapChineseChars(string str)
         {
-            // The string is treated as traditional if any character fails IsSimplified, including
-            // ASCII, digits and spaces. So "abc 中" converts to simplified, and only an
-            // all-GB2312-hanzi string converts to traditional.
+            // The string is treated as traditional if any hanzi fails IsSimplified. ASCII, digits
+            // and spaces are not hanzi, so "abc 中" converts to traditional, while a string with a
+            // hanzi outside GB2312 converts to simplified.
             bool isTraditional = false;//假设为简体
             string tmp = str;
             for (int i = 0; i < tmp.Length; i++)
             {
                 char chr = tmp[i];
-                if (!IsSimplified(chr))
+                if (ContainsChinese(chr.ToString()) && !IsSimplified(chr))
                 {
                     isTraditional = true;
                 }

@@ -521,7 +521,7 @@ namespace WpsGo.Tools
             doNotTrack = false;
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
                 var value = rk?.GetValue("DoNotTrack", null);
                 if (value != null)
                 {
@@ -562,6 +562,7 @@ namespace WpsGo.Tools
                 // The value name comes from SendData.Uuid, so renaming that member changes the
                 // registry value that is read back.
                 rk.SetValue(nameof(SendData.Uuid), newguid.ToString());
+                rk.Close();
                 return newguid.ToString();
             }
             catch (Exception ex)
@@ -576,7 +577,7 @@ namespace WpsGo.Tools
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
+                using RegistryKey rk = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
                 // A missing key gives null here and a missing value gives an empty string. Both
                 // lead GetFingerprint to create a new ID.
                 var value = rk?.GetValue(nameof(SendData.Uuid), string.Empty);
@@ -597,7 +598,7 @@ namespace WpsGo.Tools
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            Process p = new Process() { StartInfo = start };
+            using Process p = new Process() { StartInfo = start };
             p.Start();
             // Removes the "UUID" header from the wmic output and returns the rest, trimmed and
             // upper-cased. This blocks until the process ends.

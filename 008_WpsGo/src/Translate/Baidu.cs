@@ -145,6 +145,8 @@ namespace WpsGo.Translate
 				PPDictObj.Register_Link_Callback(new PPTranslationCSharp.LinkCallback(PPDict_Link));
 
 				bool ret = PPBD_Initial(ref m_dwServiceId, bDumpLog);
+				// A failed start is tried again by the next Init.
+				isInited = ret;
 				return ret;
 			}
 			else
@@ -163,7 +165,10 @@ namespace WpsGo.Translate
 				return true;
 			}
 
-			return PPBD_Uninitial(m_dwServiceId);
+			bool released = PPBD_Uninitial(m_dwServiceId);
+			// The released id is not used again; Translate and Dictionary check for 0.
+			m_dwServiceId = 0;
+			return released;
 		}
 
 		public static int Dictionary(int iSrcLang, int iDestLang, string strSrcText, out string resultText)

@@ -55,6 +55,7 @@ namespace WpsGo.Translate
             InitializeComponent();
 
             this.sourceLangCode = sourceLangCode;
+            this.targetLangCode = targetLangCode;
             this.initialWord = word;
             m_TimerCheckInput.Tick += TimerCheckInput_Tick;
             m_TimerCheckInput.Interval = TimeSpan.FromMilliseconds(SEARCH_DELAY);
@@ -428,7 +429,7 @@ namespace WpsGo.Translate
             // stays true and a later navigation can still be handled.
             if (e.WebErrorStatus != CoreWebView2WebErrorStatus.Unknown && e.WebErrorStatus != CoreWebView2WebErrorStatus.ConnectionAborted && e.WebErrorStatus != CoreWebView2WebErrorStatus.OperationCanceled)
             {
-                ShowResult(tbText.Text, null);
+                ShowResult(GenerateFakeResult(), null);
                 MessageBox.Show(FindOwner(), Properties.Resources.MsgCheckInternetOnDict, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
@@ -846,9 +847,9 @@ var waittimer = setInterval(function() {
 
         private void SetLastTargetLang()
         {
-            // first run or other
-            var keyCode = Settings.Default.LastDictionaryLang;
-            // When nothing is saved, the UI language is used. Chinese is split into zh-CN or zh-TW
+            // first run or other: a target given to the constructor comes before the saved one
+            var keyCode = targetLangCode ?? Settings.Default.LastDictionaryLang;
+            // When neither is there, the UI language is used. Chinese is split into zh-CN or zh-TW
             // by full culture name, and an English UI defaults to "es".
             if (string.IsNullOrEmpty(keyCode))
             {
@@ -929,9 +930,9 @@ var waittimer = setInterval(function() {
         {
             // The new value is computed first and applied only if it stays above 0.5. For example,
             // 0.65 goes to 0.55, but the next step to 0.45 is refused.
-            var newZoom = webView2Win.browserTraslated.ZoomFactor - DELTA_BROWSER_ZOOM;
             try
             {
+                var newZoom = webView2Win.browserTraslated.ZoomFactor - DELTA_BROWSER_ZOOM;
                 if (newZoom > MIN_ZOOM) webView2Win.browserTraslated.ZoomFactor = newZoom;
             }
             catch { }
@@ -1129,6 +1130,7 @@ var waittimer = setInterval(function() {
             if (langCode != sourceLangCode)
             {
                 sourceLangCode = langCode;
+                CheckTtsSource(langCode);
                 // if has input text, new translation
                 if (browserReady) TimerCheckInput_Tick(null, null);
             }

@@ -336,7 +336,7 @@ namespace WpsGo.Translate
 				string eName = culture.EnglishName;
 				// The resource key is built from the English name. For example, "fr" gives
 				// "French", which becomes "IDS_TRAN_FRENCH".
-				eName = "IDS_TRAN_" + eName.ToUpper();
+				eName = "IDS_TRAN_" + eName.ToUpperInvariant();
 				string resourceName = LangNames.ResourceManager.GetString(eName);
 
 				// If no resource has that key, the culture's own name is shown instead.
@@ -888,7 +888,7 @@ namespace WpsGo.Translate
 
 		public static bool IsRTL(string langCode)
 		{
-			if (langCode == "ar" || langCode == "fa" || langCode == "ur" || langCode == "ps")
+			if (langCode == "ar" || langCode == "fa" || langCode == "ur" || langCode == "ps" || langCode == "iw")
 				return true;
 			else
 				return false;

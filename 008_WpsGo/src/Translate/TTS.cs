@@ -518,11 +518,10 @@ namespace WpsGo.Translate
             WriteLog(LOG_LEVEL.DEBUG, "StartSpeak() iLang=" + ilang);
             try
             {
-                // hh is the 12-hour clock without AM/PM, so calls in the same second, or twelve
-                // hours apart on the same day, reuse one file name. That clash is the
-                // Err_SomeAppUsingCannotAccessTheWaveFile case. Example: 14:05:09 and 02:05:09
-                // both give "20240101-020509.wav".
-                string audioFilePath = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-hhmmss")+".wav";
+                // The 24-hour clock and milliseconds give each call its own file, so a file the
+                // player still holds is not written again. Example: 14:05:09.123 gives
+                // "20240101-140509123.wav".
+                string audioFilePath = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-HHmmssfff")+".wav";
                 int nResult = g_ppspttsnetClass.TTSToAudioFile(ilang, text, audioFilePath);
                 TTS_Status status = (TTS_Status)(nResult);
                 switch (status)
