@@ -259,9 +259,13 @@ namespace WpsGoTracker
             this._appName = appName;
             this._version = version;
             this._userID = userID;
-            // SiteId is static too, so the last constructed Tracker decides the site ID used by
-            // every instance. It is assigned even when siteID failed the check above.
-            SiteId = siteID;
+            // SiteId is static too, so the last constructed Tracker given a valid siteID decides
+            // the site ID used by every instance. One that failed the check above keeps the old
+            // value.
+            if (siteID > 0)
+            {
+                SiteId = siteID;
+            }
             this._ignoreSSLWarning = ignoreSSLWarning;
         }
 
@@ -574,7 +578,15 @@ namespace WpsGoTracker
                 // Without any response, the cause is usually a socket error such as a refused
                 // connection or a failed name lookup.
                 var socketException = ex.InnerException as SocketException;
-                if (socketException != null)
+                // A certificate that fails validation ends the request before any response, so
+                // its trust failure arrives here.
+                if (ex.Status == WebExceptionStatus.TrustFailure && this._ignoreSSLWarning == false)
+                {
+                    result.ExcptionType = TrackerExcptionType.SSLException;
+                    result.StatusCode = 0;
+                    result.Message = "Something wrong with the certificate, try set ignoreSSLWarning to true. ";
+                }
+                else if (socketException != null)
                 {
                     result.ExcptionType = TrackerExcptionType.SocketException;
                     result.Message = socketException.Message;

@@ -199,9 +199,13 @@ namespace Sollano.Encrypt
 
             if (IncludeLength)
             {
-                // With a wrong key or damaged data this length word is arbitrary, so the array
-                // allocation or the indexing below can throw.
+                // With a wrong key or damaged data this length word is arbitrary; one that does
+                // not fit the words before it gives an empty result, as an empty key does.
                 n = (int)Data[Data.Length - 1];
+                if (n < 0 || n > (Data.Length - 1) << 2)
+                {
+                    return new byte[0];
+                }
             }
             else
             {

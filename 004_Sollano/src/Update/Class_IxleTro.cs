@@ -298,6 +298,7 @@ namespace Sollano.Update
                 }
                 // A second Close after the one above is a repeat Dispose.
                 oneMutex.Close();
+                oneProc.Dispose();
             }
 
             if (oneIns.ProcessReturnEvent != null)

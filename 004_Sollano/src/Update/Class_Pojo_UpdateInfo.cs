@@ -38,8 +38,8 @@ namespace Sollano.Update
         }
 
         /// <summary>
-        /// Inverse of Encode; a wrong key or bad input can still throw from the Base64 or length
-        /// step before the try, and JSON failure gives null.
+        /// Inverse of Encode; input that is not Base64 can still throw before the try, and a
+        /// wrong key or JSON failure gives null.
         /// </summary>
         public static Class_Pojo_UpdateInfo Decode(string SrcStr)
         {

@@ -38,6 +38,7 @@ namespace Sollano.Update
                 reObj.m_LiveMutex = new Mutex(true, reObj.m_MutexName, out GotMutex);
                 if (GotMutex == false)
                 {
+                    reObj.m_LiveMutex.Dispose();
                     reObj.m_LiveMutex = null;
                     reObj = null;
                }
