@@ -786,7 +786,7 @@ namespace PPTranslationCSharp
                             }
                         }
                         
-                        s1 += "<p>";
+                        s1 += "</p>";
                     }
                 }
                 s1 += "</p>";

@@ -4,6 +4,7 @@ namespace PPTranslationCSharp {
     /// Layout must match the native record field for field; reordering fields or changing SizeConst
     /// corrupts every entry read from unmanaged memory.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct PSTARDICT_LIST {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string wszGuid;

@@ -250,8 +250,8 @@ namespace PPTranslationCSharp
                 return false;
             }
 
-            // The search text is appended without URL encoding.
-            pQueryString += pSrcText;
+            // The search text is appended URL-escaped.
+            pQueryString += Uri.EscapeDataString(pSrcText);
 
             if ((srcLang == PPDefine.PPTRANSLATION_LANG_ENGLISH && dstLang == PPDefine.PPTRANSLATION_LANG_JAPANESE)
                 || (srcLang == PPDefine.PPTRANSLATION_LANG_JAPANESE && dstLang == PPDefine.PPTRANSLATION_LANG_ENGLISH)

@@ -120,6 +120,7 @@ namespace WpsCommon
         /// <returns></returns>
         public static LOG_LEVEL GetLogLevelNow()
         {
+            if (_log_level == 0) _log_level = (int)GetLogLevel();
             if (_log_level > 4) return LOG_LEVEL.LL_TRACE_LOG;
             if (_log_level < 1) return LOG_LEVEL.LL_SERIOUS_ERROR;
             return (LOG_LEVEL)_log_level;

@@ -162,9 +162,9 @@ namespace WpsGo.Tests
 
             string link = null;
             yahoo.GetYahooDictLink("en", PPDefine.PPTRANSLATION_LANG_JAPANESE, PPDefine.PPTRANSLATION_LANG_ENGLISH, 1, "りんご", ref link);
-            Assert.Equal("https://dic.yahoo.co.jp/search/dsearch?p=りんご&dic_id=ejje", link);
+            Assert.Equal("https://dic.yahoo.co.jp/search/dsearch?p=%E3%82%8A%E3%82%93%E3%81%94&dic_id=ejje", link);
             yahoo.GetYahooDictLink("en", PPDefine.PPTRANSLATION_LANG_JAPANESE, PPDefine.PPTRANSLATION_LANG_JAPANESE, 1, "りんご", ref link);
-            Assert.Equal("http://dic.search.yahoo.co.jp/search?ei=UTF-8&p=りんご", link);
+            Assert.Equal("http://dic.search.yahoo.co.jp/search?ei=UTF-8&p=%E3%82%8A%E3%82%93%E3%81%94", link);
             yahoo.GetYahooDictLink("en", PPDefine.PPTRANSLATION_LANG_ENGLISH, PPDefine.PPTRANSLATION_LANG_JAPANESE, 1, "", ref link);
             Assert.Null(link);
         }
@@ -262,6 +262,10 @@ namespace WpsGo.Tests
             var names = new List<string>();
             dict.GetDictList(ref names);
             Assert.Equal(new[] { "Fruit" }, names);
+            // The list's first node, read as the library lays it out.
+            var node = (PSTARDICT_LIST)System.Runtime.InteropServices.Marshal.PtrToStructure((IntPtr)typeof(StarDict).GetField("m_pStarDictList",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dict), typeof(PSTARDICT_LIST));
+            Assert.Equal(("fruit", "Fruit", IntPtr.Zero, IntPtr.Zero), (node.wszGuid, node.wszDictName, node.pPrevDict, node.pNextDict));
             Assert.Equal(1, dict.OpenDict("Fruit"));
             string definition = null;
             Assert.True(dict.SearchOnDict("pear", ref definition));
