@@ -78,6 +78,7 @@ namespace WpsClient
                     cancelTask.Dispose();
                     Console.WriteLine($"TCP connect timeout {timeoutMs} ms.");
                     WriteLog(LOG_LEVEL.ERROR, $"TCP connect timeout {timeoutMs} ms.");
+                    tcpClient.Close();
 
                     return false;
                 }
@@ -195,7 +196,6 @@ namespace WpsClient
                         {
                             stream.ReadTimeout = downloadTimeoutMs;
                             args.Data = ReadData(stream, dataLength);
-                            stream.ReadTimeout = System.Threading.Timeout.Infinite;
                         }
                         catch (System.IO.EndOfStreamException)
                         {
@@ -207,11 +207,18 @@ namespace WpsClient
                             args.Success = false;
                             WriteLog(LOG_LEVEL.ERROR, $"ReadMessage() IOException reading data.");
                         }
+                        finally
+                        {
+                            stream.ReadTimeout = System.Threading.Timeout.Infinite;
+                        }
                     }
                     else
                         Console.WriteLine($"No data");
 
                     ServerMessage?.Invoke(this, args);
+                    // 資料沒讀完時，剩下的位元組已對不上封包邊界，當作斷線
+                    if (dataLength > 0 && args.Data == null)
+                        throw new ClientReadException();
                 }
                 catch (ClientReadException)
                 {
@@ -243,7 +250,15 @@ namespace WpsClient
         {
             int structSize = Marshal.SizeOf(default(T));
             byte[] bytes = new byte[structSize];
-            int readLength = networkStream.Read(bytes, 1, structSize-1);
+            // 標頭可能分成幾段到達，讀到滿或串流結束為止
+            int readLength = 0;
+            int got;
+            do
+            {
+                got = networkStream.Read(bytes, 1 + readLength, structSize - 1 - readLength);
+                readLength += got;
+            }
+            while (got > 0 && readLength < structSize - 1);
             if (readLength == (structSize-1))
             {
                 GCHandle gcHandle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
@@ -365,13 +380,13 @@ namespace WpsClient
         public void Dispose()
         {
             Console.WriteLine("TCP Dispose...");
+            isDisposed = true;
             isConnected = false;
             stream?.Close();
             stream = null;
             tcpClient?.Close();
             tcpClient?.Dispose();
             tcpClient = null;
-            isDisposed = true;
             Console.WriteLine("TCP Dispose... done.");
         }
 

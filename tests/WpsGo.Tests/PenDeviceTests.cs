@@ -3,6 +3,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -190,6 +193,92 @@ namespace WpsGo.Tests
         private static byte[] Json(object value)
         {
             return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value));
+        }
+    }
+
+    /// <summary>
+    /// WpsTcpClient's reading of frames that a plain loopback server sends in pieces.
+    /// </summary>
+    public class TcpClientReadTests
+    {
+        [Fact]
+        public void TcpClient_HeaderSplitAcrossSegments_IsReadWhole()
+        {
+            WithServer((peer, messages, gone) =>
+            {
+                byte[] header = Header(3, 0);
+                peer.Write(header, 0, 5);
+                Thread.Sleep(200);
+                peer.Write(header, 5, header.Length - 5);
+
+                Assert.True(messages.TryTake(out MessageArgs reply, 10000), "no message");
+                Assert.Equal(3u, ((ResponsePacket)reply.Message).RequestSerial);
+                Assert.False(gone.IsSet);
+            });
+        }
+
+        [Fact]
+        public void TcpClient_PayloadTimesOut_DropsTheConnection_InsteadOfReadingItsRestAsFrames()
+        {
+            WithServer((peer, messages, gone) =>
+            {
+                // 4 bytes of data promised, 1 sent; what comes after the 6 s timeout looks like a frame.
+                byte[] header = Header(1, 4);
+                peer.Write(header, 0, header.Length);
+                peer.WriteByte(1);
+
+                Assert.True(messages.TryTake(out MessageArgs failed, 30000), "no message");
+                Assert.False(failed.Success);
+                byte[] rest = Header(2, 0);
+                peer.Write(rest, 0, rest.Length);
+
+                Assert.True(gone.Wait(2000));
+                Assert.False(messages.TryTake(out _, 500));
+            });
+        }
+
+        private static void WithServer(Action<NetworkStream, BlockingCollection<MessageArgs>, ManualResetEventSlim> run)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var client = new WpsTcpClient())
+                {
+                    var messages = new BlockingCollection<MessageArgs>();
+                    var gone = new ManualResetEventSlim();
+                    client.ServerMessage += (s, e) => messages.Add(e);
+                    client.ServerDisconnected += (s, e) => gone.Set();
+                    Assert.True(client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port).Result);
+                    using (TcpClient peer = listener.AcceptTcpClient())
+                    {
+                        peer.NoDelay = true;
+                        run(peer.GetStream(), messages, gone);
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private static byte[] Header(uint serial, uint dataLength)
+        {
+            var packet = new ResponsePacket
+            {
+                Mark = 170,
+                Code = RepType.SUCCEED,
+                DataType = dataLength > 0 ? VerifyDataType.Binary : VerifyDataType.None,
+                ResponseCommand = Command.HEART_BEAT,
+                RequestSerial = serial,
+                DataLength = dataLength
+            };
+            byte[] bytes = new byte[Marshal.SizeOf(packet)];
+            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            Marshal.StructureToPtr(packet, handle.AddrOfPinnedObject(), false);
+            handle.Free();
+            return bytes;
         }
     }
 
